@@ -1,0 +1,9 @@
+namespace xrLauncher.Models
+{
+    public class GameMode
+    {
+        public string Id { get; set; }
+
+        public string DisplayName { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace xrLauncher.Models
+{
+    public class History
+    {
+        public string CurrentVersion { get; set; }
+
+        public IEnumerable<string> PreviousVersions { get; set; }
+    }
+}

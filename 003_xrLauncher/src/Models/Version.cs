@@ -1,0 +1,9 @@
+namespace xrLauncher.Models
+{
+    public class Version
+    {
+        public string Name { get; set; }
+
+        public string Hash { get; set; }
+    }
+}

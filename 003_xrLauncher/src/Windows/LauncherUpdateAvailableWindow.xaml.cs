@@ -1,0 +1,17 @@
+using System.Windows;
+
+namespace xrLauncher.Windows
+{
+	public partial class LauncherUpdateAvailableWindow : Window
+    {
+        public LauncherUpdateAvailableWindow()
+        {
+            InitializeComponent();
+        }
+
+        private void OnYesClick(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
+    }
+}
