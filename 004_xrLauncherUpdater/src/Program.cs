@@ -80,7 +80,7 @@ namespace xrLauncherUpdater
         /// Case-insensitive, so "dev" and "DEV" both select Dev.
         /// </summary>
         private static WorkMode GetMode(string mode)
-            => Enum.TryParse(mode, true, out WorkMode parsedMode) ? parsedMode : WorkMode.None;
+            => Enum.TryParse(mode, true, out WorkMode parsedMode) && Enum.IsDefined(typeof(WorkMode), parsedMode) ? parsedMode : WorkMode.None;
 
         private static void StartLauncher()
         {
