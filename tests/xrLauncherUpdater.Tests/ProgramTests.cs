@@ -1,12 +1,59 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using Daltarix.Core.Helpers;
+using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
 using xrLauncherUpdater.Infrastructure;
 using Xunit;
 
 namespace xrLauncherUpdater.Tests
 {
-    public class ProgramTests
+    /// <summary>
+    /// The cloud stand-in on the port that this project's App.config names.
+    /// </summary>
+    public sealed class CloudFixture : IDisposable
     {
+        public readonly string DataFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        private readonly HttpListener _listener;
+
+        public CloudFixture()
+        {
+            _listener = CloudServer.Program.Start(18091, DataFolder);
+        }
+
+        public string LauncherShare => Path.Combine(DataFolder, CloudServer.Program.LauncherShare);
+
+        public void Dispose()
+        {
+            _listener.Stop();
+        }
+    }
+
+    public class ProgramTests : IClassFixture<CloudFixture>
+    {
+        private readonly CloudFixture _cloud;
+        private readonly string _applicationFolder;
+
+        public ProgramTests(CloudFixture cloud)
+        {
+            _cloud = cloud;
+            var installFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            _applicationFolder = Path.Combine(installFolder, Constants.ApplicationInstallationRelativePath);
+            Directory.CreateDirectory(_applicationFolder);
+            File.WriteAllText(SettingsPath, "{\"Application\":{\"GameDirectory\":\"game\",\"LauncherHash\":\"old\"}}");
+            using (var key = Registry.CurrentUser.CreateSubKey(Constants.RegistrySubKey))
+            {
+                key.SetValue(Constants.RegistryInstallationPathKey, installFolder);
+            }
+        }
+
+        private string SettingsPath => Path.Combine(_applicationFolder, Constants.SettingsFileName);
+
         private static string RunMain(params string[] args)
         {
             var output = new StringWriter();
@@ -27,6 +74,18 @@ namespace xrLauncherUpdater.Tests
             return output.ToString();
         }
 
+        private string PublishArchive(string name)
+        {
+            var source = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(source);
+            File.WriteAllText(Path.Combine(source, "xrLauncher.dll"), "new launcher");
+            var archive = Path.Combine(_cloud.LauncherShare, "upload.tmp");
+            ZipFile.CreateFromDirectory(source, archive);
+            var hash = FileHelper.GetFileSha512Hash(archive);
+            File.Move(archive, Path.Combine(_cloud.LauncherShare, (name ?? hash) + ".zip"));
+            return hash;
+        }
+
         [Fact]
         public void MainChecksArgumentsCountAndWorkMode()
         {
@@ -38,7 +97,48 @@ namespace xrLauncherUpdater.Tests
 
             var output = RunMain("DEFAULT", "unknown");
             Assert.Contains("Downloading for update \"unknown\" started...", output);
-            Assert.DoesNotContain("Wrong work mode.", output);
+            Assert.Contains("(404) Not Found", output);
+        }
+
+        [Fact]
+        public void DefaultModeInstallsTheUpdateRecordsItsHashAndStartsTheLauncher()
+        {
+            var launcher = Path.Combine(_applicationFolder, Constants.ProcessName);
+            File.WriteAllText(launcher, "#!/bin/sh\necho started > \"$(dirname \"$0\")/started.txt\"\n");
+            Process.Start("chmod", $"+x \"{launcher}\"").WaitForExit();
+            var hash = PublishArchive(null);
+
+            var output = RunMain("default", hash);
+
+            Assert.Contains(" MB.", output);
+            Assert.Contains("Update downloaded and unpacked successfully.", output);
+            Assert.Equal("new launcher", File.ReadAllText(Path.Combine(_applicationFolder, "xrLauncher.dll")));
+            var settings = JObject.Parse(File.ReadAllText(SettingsPath));
+            Assert.Equal(hash, (string)settings["Application"]["LauncherHash"]);
+            Assert.Equal("game", (string)settings["Application"]["GameDirectory"]);
+            var started = Path.Combine(_applicationFolder, "started.txt");
+            for (var i = 0; i < 100 && !File.Exists(started); i++)
+            {
+                Thread.Sleep(100);
+            }
+
+            Assert.True(File.Exists(started));
+        }
+
+        [Fact]
+        public void DefaultModeRejectsADownloadThatDoesNotMatchItsHash()
+        {
+            var wrongHash = new string('0', 128);
+            PublishArchive(wrongHash);
+            var tempArchives = Directory.GetFiles(Path.GetTempPath(), "*.zip");
+
+            var output = RunMain("default", wrongHash);
+
+            Assert.Contains($"Downloaded update \"{wrongHash}\" does not match its hash.", output);
+            Assert.DoesNotContain("Update downloaded and unpacked successfully.", output);
+            Assert.Equal(tempArchives, Directory.GetFiles(Path.GetTempPath(), "*.zip"));
+            Assert.False(File.Exists(Path.Combine(_applicationFolder, "xrLauncher.dll")));
+            Assert.Equal("old", (string)JObject.Parse(File.ReadAllText(SettingsPath))["Application"]["LauncherHash"]);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
@@ -18,16 +19,17 @@ namespace xrLauncherUpdater.Infrastructure
 		public static async Task<string> DownloadUpdate(string hash)
 		{
 			// Builds the download address from the base API URL and the hash, e.g.
-			// "{base}launcher/version?hash=abc".
+			// "{base}launcher/version?hash=abc"; the base is the CloudBaseApiUrl appSetting, if set.
 			var url = string.Format(
 				Constants.CloudDownloadUpdateFormat, 
-				Constants.CloudBaseApiUrl, 
+				ConfigurationManager.AppSettings[nameof(Constants.CloudBaseApiUrl)] ?? Constants.CloudBaseApiUrl, 
 				hash);
 			// A ".zip" path derived from a fresh temp file name.
 			var tempFilename = GetTempFileName();
 			Console.WriteLine("Downloading for update \"" + hash + "\" started...");
 			using (var client = new WebClient())
 			{
+				client.DownloadProgressChanged += OnDownloadProgressChanged;
 				await client.DownloadFileTaskAsync(new Uri(url), tempFilename);
 				Console.WriteLine("Download completed.");
 				// The server response is accepted only if its lowercase hex SHA-512 equals the
