@@ -140,5 +140,35 @@ namespace xrLauncherUpdater.Tests
             Assert.False(File.Exists(Path.Combine(_applicationFolder, "xrLauncher.dll")));
             Assert.Equal("old", (string)JObject.Parse(File.ReadAllText(SettingsPath))["Application"]["LauncherHash"]);
         }
+
+        [Fact]
+        public void DevModeUploadsTheZippedLauncherFolderNamedByItsHashWithMetadata()
+        {
+            var launcherFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(launcherFolder);
+            File.WriteAllText(Path.Combine(launcherFolder, Constants.ProcessName), "release");
+            var settings = new JObject
+            {
+                ["Application"] = new JObject
+                {
+                    ["LauncherFolder"] = launcherFolder,
+                    ["AzureConnectionString"] = "DefaultEndpointsProtocol=http;AccountName=xrlauncher;AccountKey=c3RhbmQtaW4ta2V5;FileEndpoint=http://127.0.0.1:18091/files",
+                    ["AzureFolder"] = CloudServer.Program.LauncherShare
+                }
+            };
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(typeof(Constants).Assembly.Location), Constants.SettingsFileName), settings.ToString());
+
+            Assert.DoesNotContain("Exception", RunMain("dev", "1.0.1"));
+
+            var metadata = Directory.GetFiles(_cloud.LauncherShare, "*" + CloudServer.Program.MetadataSuffix).Single();
+            var archive = metadata.Substring(0, metadata.Length - CloudServer.Program.MetadataSuffix.Length);
+            var hash = FileHelper.GetFileSha512Hash(archive);
+            Assert.Equal(hash + ".zip", Path.GetFileName(archive));
+            Assert.True(JToken.DeepEquals(new JObject { ["version"] = "1.0.1", ["hash"] = hash }, JObject.Parse(File.ReadAllText(metadata))));
+            using (var zip = ZipFile.OpenRead(archive))
+            {
+                Assert.Equal(Constants.ProcessName, zip.Entries.Single().FullName);
+            }
+        }
     }
 }
