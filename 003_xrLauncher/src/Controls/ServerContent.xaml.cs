@@ -44,15 +44,13 @@ namespace xrLauncher.Controls
         {
             InitializeComponent();
 
+            GameModeList = Daltarix.Core.Settings.Managers.OptionsManager.GetOptions<Options.GameOptions>()?.Modes ?? new List<GameMode>();
+
             DataContext = this;
 
             // Runs after InitializeComponent, since StartGameButton exists only once the XAML is
             // loaded.
             HandleButtonsAvailability();
-
-            // Set after DataContext with no change notification, so the binding may not see this
-            // list.
-            GameModeList = Daltarix.Core.Settings.Managers.OptionsManager.GetOptions<Options.GameOptions>()?.Modes ?? new List<GameMode>();
         }
 
         private void StartGameClick(object sender, RoutedEventArgs e)
@@ -109,13 +107,13 @@ namespace xrLauncher.Controls
             _serverSettings.Map = MapsList.SelectedItem.ToString();
         }
 
-        /// <summary>
-        /// Ignores the mode and always lists a single map.
-        /// </summary>
         public void FillMapList(string selectedMode)
         {
             LevelsList.Clear();
-            LevelsList.Add("mp_military_defense");
+            foreach (string level in GameTypeParser.GetLevelsByMode(selectedMode))
+            {
+                LevelsList.Add(level);
+            }
         }
 
         private void ValidatePlayersNumberValue(object sender, TextCompositionEventArgs e)
