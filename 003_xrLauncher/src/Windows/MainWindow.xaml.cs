@@ -116,6 +116,11 @@ namespace xrLauncher.Windows
 
         private void OnLauncherUpdateAvailableHandler(Models.Version latestVersion)
         {
+	        if (new LauncherUpdateAvailableWindow().ShowDialog() != true)
+	        {
+		        return;
+	        }
+
 	        LauncherUpdateHelper.RunUpdater(latestVersion.Hash);
 	        Application.Current.Shutdown();
         }
