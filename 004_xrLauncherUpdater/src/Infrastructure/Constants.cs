@@ -8,6 +8,9 @@ namespace xrLauncherUpdater.Infrastructure
         public const string VersionMetaKey = "version";
         public const string HashMetaKey = "hash";
 
+        /// <summary>
+        /// Default of the CloudBaseApiUrl appSetting in App.config.
+        /// </summary>
         public const string CloudBaseApiUrl = "https://launcher-file-manager.example/api/";
         /// <summary>
         /// Placeholder 0 is the base URL, placeholder 1 the update hash.
