@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Daltarix.Core.Settings.Managers;
 using xrLauncher.Infrastructure;
 using xrLauncher.Options;
@@ -55,22 +54,10 @@ namespace xrLauncher.Tests
 
             Assert.Equal(
                 new[] { gameDirectory, "-center-screen", "-start", "client(127.0.0.1/name=Player_One/pass=key)" },
-                ReadEngineLog(client));
-            var serverLog = ReadEngineLog(server);
+                LauncherFixture.ReadEngineLog(client));
+            var serverLog = LauncherFixture.ReadEngineLog(server);
             Assert.Equal(Path.Combine(gameDirectory, "bin"), serverLog[0]);
             Assert.Equal(new[] { "-start", "server(mp_a/dm/hname=My_server/maxplayers=4)", "client(localhost)" }, serverLog.Skip(4));
-        }
-
-        private static string[] ReadEngineLog(string engine)
-        {
-            var log = Path.Combine(Path.GetDirectoryName(engine), "xrEngine.log");
-            for (var i = 0; i < 100 && !File.Exists(log); i++)
-            {
-                Thread.Sleep(100);
-            }
-
-            Thread.Sleep(100);
-            return File.ReadAllLines(log);
         }
     }
 }

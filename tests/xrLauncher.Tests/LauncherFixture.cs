@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Reflection;
+using System.Threading;
 using Daltarix.Core.Helpers;
 using Daltarix.Core.Settings.Managers;
 using Newtonsoft.Json.Linq;
@@ -58,6 +59,21 @@ namespace xrLauncher.Tests
             Directory.CreateDirectory(gameDirectory);
             OptionsManager.GetOptions<ApplicationOptions>().GameDirectory = gameDirectory;
             return gameDirectory;
+        }
+
+        /// <summary>
+        /// Waits for what the engine stand-in at that path recorded: its working directory, then its arguments.
+        /// </summary>
+        public static string[] ReadEngineLog(string engine)
+        {
+            var log = Path.Combine(Path.GetDirectoryName(engine), "xrEngine.log");
+            for (var i = 0; i < 100 && !File.Exists(log); i++)
+            {
+                Thread.Sleep(100);
+            }
+
+            Thread.Sleep(100);
+            return File.ReadAllLines(log);
         }
     }
 

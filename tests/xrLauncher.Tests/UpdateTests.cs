@@ -39,16 +39,6 @@ namespace xrLauncher.Tests
             return folder;
         }
 
-        private static void WaitFor(string file)
-        {
-            for (var i = 0; i < 100 && !File.Exists(file); i++)
-            {
-                Thread.Sleep(100);
-            }
-
-            Thread.Sleep(100);
-        }
-
         [Fact]
         public async Task LauncherUpdateHelperReportsAnotherLauncherHashAndRunsTheUpdaterForIt()
         {
@@ -81,9 +71,8 @@ namespace xrLauncher.Tests
 
             LauncherUpdateHelper.RunUpdater(hash);
 
-            var log = Path.Combine(install, ApplicationConstants.UpdaterInstallationRelativePath, "xrEngine.log");
-            WaitFor(log);
-            Assert.Equal(new[] { "default", hash }, File.ReadAllLines(log).Skip(1));
+            var updater = Path.Combine(install, ApplicationConstants.UpdaterInstallationRelativePath, ApplicationConstants.UpdaterProcessName);
+            Assert.Equal(new[] { "default", hash }, LauncherFixture.ReadEngineLog(updater).Skip(1));
         }
 
         [Fact]
