@@ -23,6 +23,7 @@ namespace xrLauncher.Tests
     /// </summary>
     public sealed class LauncherFixture : IDisposable
     {
+        public static readonly string SettingsPath = Path.Combine(Path.GetDirectoryName(typeof(OptionsManager).Assembly.Location), OptionsManager.SettingsFileName);
         public readonly string CloudFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         private readonly HttpListener _cloud;
 
@@ -33,8 +34,7 @@ namespace xrLauncher.Tests
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
 
             var map = (Dictionary<Type, object>)typeof(OptionsManager).GetField("Map", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            var settingsPath = Path.Combine(Path.GetDirectoryName(typeof(OptionsManager).Assembly.Location), OptionsManager.SettingsFileName);
-            var settings = JObject.Parse(File.ReadAllText(settingsPath));
+            var settings = JObject.Parse(File.ReadAllText(SettingsPath));
             map[typeof(ApplicationOptions)] = settings["Application"].ToObject<ApplicationOptions>();
             map[typeof(GameOptions)] = settings["Game"].ToObject<GameOptions>();
         }

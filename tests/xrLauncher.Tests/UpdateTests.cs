@@ -135,8 +135,7 @@ namespace xrLauncher.Tests
 
             Assert.True(GameHelper.IsClientStartupFileExist());
             Assert.False(Directory.Exists(Path.Combine(gameDirectory, "Temp")));
-            var settingsPath = Path.Combine(Path.GetDirectoryName(typeof(OptionsManager).Assembly.Location), OptionsManager.SettingsFileName);
-            Assert.Equal(hash, (string)JObject.Parse(File.ReadAllText(settingsPath))["Game"]["GameHash"]);
+            Assert.Equal(hash, (string)JObject.Parse(File.ReadAllText(LauncherFixture.SettingsPath))["Game"]["GameHash"]);
         }
     }
 }
