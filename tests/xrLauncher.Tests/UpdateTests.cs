@@ -110,7 +110,7 @@ namespace xrLauncher.Tests
         }
 
         [Fact]
-        public async Task DownloadHelperDownloadsUnpacksAndRecordsTheGame()
+        public async Task DownloadHelperDownloadsUnpacksAndRecordsTheGameButNotAFailedDownload()
         {
             var gameDirectory = LauncherFixture.NewGameDirectory();
             OptionsManager.GetOptions<GameOptions>().GameHash = string.Empty;
@@ -125,6 +125,10 @@ namespace xrLauncher.Tests
             DownloadHelper.OnDownloadComplete += onComplete;
             try
             {
+                DownloadHelper.DownloadFile(new GameUpdateInfoDto { ArchiveHash = "missing", ArchiveDownloadUrl = available.ArchiveDownloadUrl + ".missing" });
+                Assert.False(completed.Wait(TimeSpan.FromSeconds(3)));
+                Assert.Equal(string.Empty, OptionsManager.GetOptions<GameOptions>().GameHash);
+
                 DownloadHelper.DownloadFile(available);
                 Assert.True(completed.Wait(TimeSpan.FromSeconds(30)));
             }

@@ -29,7 +29,14 @@ namespace xrLauncher.Infrastructure
 			{
 				var webClient = new WebClient();
 				webClient.DownloadProgressChanged += (sender, args) => { OnDownloadUpdateProgress?.Invoke(args); };
-				webClient.DownloadFileCompleted += (sender, args) => { UnpackGame(fileFullName); };
+				webClient.DownloadFileCompleted += (sender, args) =>
+				{
+					webClient.Dispose();
+					if (args.Error == null && !args.Cancelled)
+					{
+						UnpackGame(fileFullName);
+					}
+				};
 				webClient.DownloadFileAsync(new System.Uri(info.ArchiveDownloadUrl), fileFullName);
 			});
 			
