@@ -41,7 +41,7 @@ namespace Daltarix.Core.Misc
         /// <summary>
         /// Spinner thread holder
         /// </summary>
-        private readonly Thread _thread;
+        private Thread _thread;
 
         /// <summary>
         /// Initializes console spinner
@@ -72,10 +72,10 @@ namespace Daltarix.Core.Misc
         public void Start()
         {
             _active = true;
-            // A thread can run only once, so after Stop, Start sets the flag again but the loop
-            // does not resume.
+            // A thread can run only once, so after Stop, Start spins on a new one.
             if (!_thread.IsAlive)
             {
+                _thread = new Thread(Spin);
                 _thread.Start();
             }
         }
@@ -86,9 +86,14 @@ namespace Daltarix.Core.Misc
         public void Stop()
         {
             _active = false;
-            // Blanking the character leaves the message on screen without a frozen spinner glyph.
-            // The spin thread may still draw one more frame after this, because it only checks the
-            // flag between sleeps.
+            // The spin thread checks the flag between sleeps, so it is waited for before the
+            // character is blanked; blanking leaves the message on screen without a frozen
+            // spinner glyph.
+            if (_thread.IsAlive)
+            {
+                _thread.Join();
+            }
+
             Draw(' ');
             Console.WriteLine();
             Console.ResetColor();

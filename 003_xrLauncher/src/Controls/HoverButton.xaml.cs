@@ -8,6 +8,8 @@ namespace xrLauncher.Controls
         public string DefaultImagePath { get; set; }
         
         public string HoverImagePath { get; set; }
+
+        private bool _pressed;
         
         /// <summary>
         /// Routed Click that bubbles, so parents can handle it like a Button's.
@@ -35,11 +37,16 @@ namespace xrLauncher.Controls
         {
             InitializeComponent();
             DataContext = this;
-            // Fires on left-button release anywhere over the control, with no matching press
-            // required.
+            // Fires on left-button release over the control after a press on it.
+            PreviewMouseLeftButtonDown += (sender, args) => _pressed = true;
+            MouseLeave += (sender, args) => _pressed = false;
             PreviewMouseLeftButtonUp += (sender, args) =>
             {
-                OnClick();
+                if (_pressed)
+                {
+                    _pressed = false;
+                    OnClick();
+                }
             };
         }
     }

@@ -66,8 +66,7 @@ namespace xrLauncher.Controls
                 return;
             }
 
-            // Only the upper bound is checked; zero is accepted.
-            if (!int.TryParse(MaxPlayersCount, out int maxPlayers) || maxPlayers > MaxPlayers)
+            if (!int.TryParse(MaxPlayersCount, out int maxPlayers) || maxPlayers < 1 || maxPlayers > MaxPlayers)
             {
                 MessageBox.Show("Invalid max players count.");
                 return;

@@ -26,7 +26,7 @@ namespace xrLauncher.Infrastructure
 		{
 			var startupFileFullPath = Path.Combine(GetGameDirectory(), ClientStartupFile);
 
-			var process = new Process
+			using var process = new Process
 			{
 				StartInfo = new ProcessStartInfo
 				{
@@ -44,7 +44,7 @@ namespace xrLauncher.Infrastructure
 			var startupFileFullPath = Path.Combine(GetGameDirectory(), ServerStartupFile);
 			var binDirectory = Path.Combine(GetGameDirectory(), BinFolder);
 
-			var process = new Process
+			using var process = new Process
 			{
 				StartInfo = new ProcessStartInfo
 				{

@@ -27,8 +27,8 @@ namespace xrLauncher.Infrastructure
                 return;
             }
             
-            HttpClient client = new HttpClient();
-            HttpResponseMessage response = await client.GetAsync(uri);
+            using HttpClient client = new HttpClient();
+            using HttpResponseMessage response = await client.GetAsync(uri);
 
             if (!response.IsSuccessStatusCode) return;
             

@@ -12,8 +12,8 @@ namespace xrLauncher.Infrastructure
         /// </summary>
         public static async Task<T> CheckUpdates<T>(System.Uri uri) where T : class
         {
-            HttpClient client = new HttpClient();
-            HttpResponseMessage response = await client.GetAsync(uri);
+            using HttpClient client = new HttpClient();
+            using HttpResponseMessage response = await client.GetAsync(uri);
 
             return !response.IsSuccessStatusCode ? null : Parse<T>(await response.Content.ReadAsStringAsync());
         }

@@ -104,7 +104,9 @@ namespace xrLauncherUpdater.Infrastructure
         private static string GetTempFileName()
         {
             var filename = ".zip";
-            return Path.ChangeExtension(Path.GetTempFileName(), filename);
+            var tempFile = Path.GetTempFileName();
+            File.Delete(tempFile);
+            return Path.ChangeExtension(tempFile, filename);
         }
 
         private static string ComputeHash(string filePath)
@@ -121,7 +123,9 @@ namespace xrLauncherUpdater.Infrastructure
         {
             // Strips the extension from a unique temp file name to get a folder path, clearing any
             // existing folder there first.
-            var tempFolder = Path.ChangeExtension(Path.GetTempFileName(), string.Empty);
+            var tempFile = Path.GetTempFileName();
+            File.Delete(tempFile);
+            var tempFolder = Path.ChangeExtension(tempFile, string.Empty);
             if (Directory.Exists(tempFolder))
             {
                 Directory.Delete(tempFolder, true);
