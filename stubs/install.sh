@@ -8,7 +8,7 @@ root=$(cd "$(dirname "$0")/.." && pwd)
 configuration=${2:-Release}
 mkdir -p "$1/Application" "$1/Updater"
 install=$(cd "$1" && pwd)
-cp -r "$root/003_xrLauncher/bin/$configuration/net48/." "$install/Application/"
-cp -r "$root/004_xrLauncherUpdater/bin/$configuration/net48/." "$install/Updater/"
+cp -r "$root/xrLauncher/bin/$configuration/net48/." "$install/Application/"
+cp -r "$root/xrLauncherUpdater/bin/$configuration/net48/." "$install/Updater/"
 csharp -e "Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@\"Software\MIVIZA Team\").SetValue(\"InstallPath\", @\"$install\");"
 echo "Installed into $install"
