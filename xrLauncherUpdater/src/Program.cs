@@ -88,7 +88,7 @@ namespace xrLauncherUpdater
             // executable.
             using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(Constants.RegistrySubKey))
             {
-                var launcherPath = System.IO.Path.Combine(key.GetValue("InstallPath").ToString(), 
+                var launcherPath = System.IO.Path.Combine(key.GetValue(Constants.RegistryInstallationPathKey).ToString(), 
                     Constants.ApplicationInstallationRelativePath, 
                     Constants.ProcessName);
                 var process = new System.Diagnostics.Process

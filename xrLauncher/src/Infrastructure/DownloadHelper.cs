@@ -20,7 +20,7 @@ namespace xrLauncher.Infrastructure
 
 		public static void DownloadFile(GameUpdateInfoDto info)
 		{
-			var archiveName = $"{info.ArchiveHash}.7z";
+			var archiveName = string.Format(Constants.FileManagerConstants.ArchiveFileFormat, info.ArchiveHash);
 			var tempFolder = GetTempFolder();
 
 			var fileFullName = Path.Combine(tempFolder, archiveName);

@@ -184,13 +184,13 @@ namespace xrLauncher.Windows
 
         private void HandleSecretKey()
         {
-	        using (var key = Registry.CurrentUser.CreateSubKey(@"Software\MIVIZA Team"))
+	        using (var key = Registry.CurrentUser.CreateSubKey(Constants.ApplicationConstants.RegistrySubKey))
 	        {
-		        var val = key.GetValue("Key");
+		        var val = key.GetValue(Constants.ApplicationConstants.SecretKey);
 		        if (val == null)
 		        {
 			        val = GenerateKey();
-			        key.SetValue("Key", val.ToString());
+			        key.SetValue(Constants.ApplicationConstants.SecretKey, val.ToString());
 		        }
 	        }
         }
@@ -258,9 +258,9 @@ namespace xrLauncher.Windows
 		        return;
 	        }
 
-	        using (var key = Registry.CurrentUser.OpenSubKey(@"Software\MIVIZA Team", true))
+	        using (var key = Registry.CurrentUser.OpenSubKey(Constants.ApplicationConstants.RegistrySubKey, true))
 	        {
-		        var val = key?.GetValue("Key");
+		        var val = key?.GetValue(Constants.ApplicationConstants.SecretKey);
 		        if (val == null)
 		        {
                     MessageBox.Show("Error occurred during getting secret key.");

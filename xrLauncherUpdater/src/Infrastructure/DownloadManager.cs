@@ -103,10 +103,9 @@ namespace xrLauncherUpdater.Infrastructure
 
         private static string GetTempFileName()
         {
-            var filename = ".zip";
             var tempFile = Path.GetTempFileName();
             File.Delete(tempFile);
-            return Path.ChangeExtension(tempFile, filename);
+            return Path.ChangeExtension(tempFile, Constants.ArchiveExtension);
         }
 
         private static string ComputeHash(string filePath)

@@ -73,7 +73,7 @@ namespace xrLauncherUpdater.Infrastructure
             var rootDirectoryReference = shareReference.GetRootDirectoryReference();
 
             // Stored under its hash so the download endpoint can address it by hash.
-            var filename = $"{hash}.zip";
+            var filename = string.Format(Constants.ArchiveNameFormat, hash);
             var file = rootDirectoryReference.GetFileReference(filename);
             file.UploadFromFile(archivePath);
             // Metadata is added after the upload and then pushed with SetMetadata.
