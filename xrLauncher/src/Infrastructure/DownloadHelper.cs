@@ -64,7 +64,7 @@ namespace xrLauncher.Infrastructure
 
         private static string GetTempFolder()
 		{
-			var appOptions = Daltarix.Core.Settings.Managers.OptionsManager.GetOptions<ApplicationOptions>();
+			var appOptions = OptionsManager.GetOptions<ApplicationOptions>();
 
 			var tempFolder = Path.Combine(appOptions.GameDirectory, TempFolderName);
 			if (!Directory.Exists(tempFolder))

@@ -12,12 +12,12 @@ namespace xrLauncher.Infrastructure
         
         public static void UnpackFiles(string archiveFullPath, string outputDirectory)
         {
-            string getAddCommandLineArguments = GetAddCommandLineArguments(archiveFullPath, outputDirectory);
+            string arguments = GetExtractCommandLineArguments(archiveFullPath, outputDirectory);
             // Resolved against the working directory, not the executable's folder, so launching
             // from elsewhere throws.
-            string getCurrentDir = Path.Combine(Directory.GetCurrentDirectory(), SevenZipACliRelativePath);
+            string sevenZipPath = Path.Combine(Directory.GetCurrentDirectory(), SevenZipACliRelativePath);
 
-            if (!File.Exists(getCurrentDir))
+            if (!File.Exists(sevenZipPath))
             {
                 throw new FileNotFoundException();
             }
@@ -27,8 +27,8 @@ namespace xrLauncher.Infrastructure
                 EnableRaisingEvents = true,
                 StartInfo = new ProcessStartInfo
                 {
-                    FileName = getCurrentDir,
-                    Arguments = getAddCommandLineArguments
+                    FileName = sevenZipPath,
+                    Arguments = arguments
                 }
             };
             
@@ -37,7 +37,7 @@ namespace xrLauncher.Infrastructure
             process.WaitForExit();
         }
 
-        private static string GetAddCommandLineArguments(
+        private static string GetExtractCommandLineArguments(
             string archiveFullPath, string outputDirectory)
         {
             // x keeps the archive's folder structure, -y answers yes to overwrite prompts, and -o

@@ -63,10 +63,7 @@ namespace xrLauncher.Windows
         {
             Dispatcher?.Invoke(() =>
             {
-	            var bytesReceived = (double)args.BytesReceived;
-	            var totalBytes = (double)args.TotalBytesToReceive;
-	            var val = bytesReceived / totalBytes * 100;
-				ProgressBar1.Value = val;
+				ProgressBar1.Value = (double)args.BytesReceived / args.TotalBytesToReceive * 100;
 			}, DispatcherPriority.Background);
         }
 
@@ -207,7 +204,7 @@ namespace xrLauncher.Windows
         {
 	        using (var md5 = System.Security.Cryptography.MD5.Create())
 	        {
-		        var inputBytes = System.Text.Encoding.UTF8.GetBytes(Environment.UserName);
+		        var inputBytes = Encoding.UTF8.GetBytes(Environment.UserName);
 		        var hash = md5.ComputeHash(inputBytes);
 
 		        var sb = new StringBuilder();

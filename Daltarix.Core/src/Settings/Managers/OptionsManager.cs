@@ -22,7 +22,7 @@ namespace Daltarix.Core.Settings.Managers
         /// <summary>
         /// Daltarix option attribute type holder
         /// </summary>
-        private static readonly Type OptionsType = typeof(DaltarixOptionAttribute);
+        private static readonly Type OptionAttributeType = typeof(DaltarixOptionAttribute);
         
         /// <summary>
         /// Settings file name
@@ -37,7 +37,7 @@ namespace Daltarix.Core.Settings.Managers
             // Only types in the assembly that calls this method are scanned, so it has to be
             // called from the assembly that declares the option classes, not through a helper in
             // another assembly.
-            var types = Assembly.GetCallingAssembly().GetTypes().Where(type => type.IsDefined(OptionsType)).ToList();
+            var types = Assembly.GetCallingAssembly().GetTypes().Where(type => type.IsDefined(OptionAttributeType)).ToList();
 
             if (!types.Any())
             {
@@ -104,17 +104,17 @@ namespace Daltarix.Core.Settings.Managers
         {
             // Matching is ordinal and case-sensitive, and only types loaded by Initialize can be
             // found. An unknown section name is ignored.
-            var types = Map.FirstOrDefault(pair => string.Equals(GetSectionName(pair.Key), sectionName));
+            var entry = Map.FirstOrDefault(pair => string.Equals(GetSectionName(pair.Key), sectionName));
             // KeyValuePair is a struct, so a miss comes back as a pair with a null key, and this
             // comparison is how it is detected.
-            if (types.Equals(default(KeyValuePair<Type, object>)))
+            if (entry.Equals(default(KeyValuePair<Type, object>)))
             {
                 return;
             }
 
             // The given object is stored as it is, with no check against the mapped type. A
             // mismatched type makes the cast in GetOptions<T> throw.
-            Map[types.Key] = options;
+            Map[entry.Key] = options;
         }
         
         /// <summary>
